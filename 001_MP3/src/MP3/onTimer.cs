@@ -1,0 +1,4 @@
+namespace MP3Plugin
+{
+    public delegate void onTimer(object data);
+}

@@ -1,0 +1,10 @@
+namespace PluginAPI
+{
+    /// <summary>
+    /// Типы плагинов
+    /// </summary>
+    public enum PluginType
+    {
+        AudioPlugin
+    }
+}
