@@ -24,6 +24,7 @@ namespace MP3Plugin
         public void Start(object data)
         {
             this.data = data;
+            Start();
         }
 
         private void hTimer_Tick(object sender, EventArgs e)

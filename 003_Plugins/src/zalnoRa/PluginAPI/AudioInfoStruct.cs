@@ -46,7 +46,7 @@ namespace PluginAPI
             tagDuration = -1;
             filePath = path;
             fileName = name;
-            fileFullName = path + "\\" + name;
+            fileFullName = Path.Combine(path, name);
             FileInfo fi = new FileInfo(fileFullName);
             fileSize = fi.Length;
             hasTags = false;
