@@ -350,6 +350,7 @@ namespace PlayerCore
                 {
                     currentAudioPlugin.SetPosition(0);
                     currentAudioPlugin.Play(false);
+                    isPlaying = true;
                     return true;
                 }
 
@@ -371,6 +372,7 @@ namespace PlayerCore
 
             currentFile = path;
             currentAudioInfo = currentAudioPlugin.AudioInfo;
+            isPlaying = true;
 
             return true;
         }
