@@ -47,7 +47,7 @@ namespace Example
             core.PlayErrorEvent += (sender, audio, errorCode, errorMsg) =>
             {
                 Console.WriteLine("Error " + errorCode + ": " + errorMsg);
-                PlayNext();
+                Dispatcher.CurrentDispatcher.BeginInvoke(new Action(PlayNext)); // после того, как ядро поставит плагин на паузу
             };
             PlayNext();
             Dispatcher.Run(); // события плагина приходят в этот поток
