@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using PlayerCore;
@@ -30,11 +32,47 @@ namespace Tests
             string folder = Directory.CreateTempSubdirectory().FullName;
             string dll = Path.Combine(folder, "PlayerCore.dll");
             File.Copy(typeof(PlayerCoreAPI).Assembly.Location, dll);
+            string noConstructor = Path.Combine(folder, "Tests.dll"); // FakePlugin без конструктора без параметров
+            File.Copy(typeof(FakePlugin).Assembly.Location, noConstructor);
+            string broken = Path.Combine(folder, "broken.dll");
+            File.WriteAllText(broken, "not a dll");
             string[] unableLoad;
 
             Assert.Equal(0, core.LoadPlugins(new string[] { folder }, out unableLoad));
-            Assert.Equal(new string[] { dll }, unableLoad);
+            Array.Sort(unableLoad, StringComparer.Ordinal);
+            Assert.Equal(new string[] { dll, noConstructor, broken }, unableLoad);
             Assert.Empty(core.GetPluginList());
+        }
+
+        [Fact]
+        public void PlayFileChoosesPluginAndKeepsRepeat()
+        {
+            List<IAudioPlugin> audioList = (List<IAudioPlugin>)core.GetType().GetField("audioList", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(core);
+            FakePlugin a = new FakePlugin(".a");
+            FakePlugin b = new FakePlugin(".b");
+            audioList.AddRange(new IAudioPlugin[] { a, b });
+            string folder = Directory.CreateTempSubdirectory().FullName;
+            foreach (string name in new string[] { "1.a", "2.B", "3.c" })
+                File.WriteAllText(Path.Combine(folder, name), "");
+            try
+            {
+                Assert.True(core.PlayFile(Path.Combine(folder, "1.a"), false));
+                Assert.True(core.PlayFile(Path.Combine(folder, "1.a"), true)); // тот же файл заново, с повтором
+                Assert.True(a.repeat);
+
+                Assert.False(core.PlayFile(Path.Combine(folder, "3.c"), false)); // нет плагина: текущим остаётся a
+                Assert.True(core.Pause());
+                Assert.False(a.playing);
+
+                Assert.True(core.PlayFile(Path.Combine(folder, "2.B"), false)); // расширение в другом регистре
+                Assert.True(b.open);
+                Assert.False(a.open); // поток старого плагина закрыт
+            }
+            finally
+            {
+                core.Close();
+                audioList.Clear();
+            }
         }
 
         [Fact]

@@ -260,7 +260,7 @@ namespace PlayerCore
         public IAudioPlugin FindPlugin(string path, string format)
         {
             for (int i = 0; i < audioList.Count; i++)
-                if (audioList[i].FormatList.Contains(format)) // формат поддерживается
+                if (audioList[i].FormatList.Contains(format, StringComparer.OrdinalIgnoreCase)) // формат поддерживается
                     if (audioList[i].CheckFormat(path)) // содержимое соответствует формату
                         return audioList[i];
             return null;
@@ -349,7 +349,7 @@ namespace PlayerCore
                 if (currentAudioPlugin.IsOpen()) // Файл открыт, теоретически поток уже открыт, нужно просто сбросить позицию на 0
                 {
                     currentAudioPlugin.SetPosition(0);
-                    currentAudioPlugin.Play(false);
+                    currentAudioPlugin.Play(repeat);
                     isPlaying = true;
                     return true;
                 }
@@ -360,8 +360,12 @@ namespace PlayerCore
             IAudioPlugin oldPlugin = currentAudioPlugin;
 
             currentAudioPlugin = FindPlugin(path, file.Extension);
-            if (currentAudioPlugin == null) return false;
-            if (currentAudioPlugin != oldPlugin) UpdatePluginSetting(); // Если плагин изменился, обновить его настройки
+            if (currentAudioPlugin == null) { currentAudioPlugin = oldPlugin; return false; } // Старый плагин остаётся текущим
+            if (currentAudioPlugin != oldPlugin) // Если плагин изменился, обновить его настройки и закрыть поток старого
+            {
+                UpdatePluginSetting();
+                if (oldPlugin != null && oldPlugin.IsOpen()) oldPlugin.Close();
+            }
             if (currentAudioPlugin.IsOpen()) currentAudioPlugin.Close(); // Если этот поток был открыт, закрыть его
 
             uint errorCode = currentAudioPlugin.Open(path);
@@ -385,8 +389,15 @@ namespace PlayerCore
 
         public uint LoadPlugin(string path)
         {
-            Assembly assembly = Assembly.LoadFile(path);
-            Type[] types = assembly.GetTypes();
+            Assembly assembly;
+            Type[] types;
+            try
+            {
+                assembly = Assembly.LoadFile(path);
+                types = assembly.GetTypes();
+            }
+            catch (BadImageFormatException) { return 1; } // не сборка .NET или повреждена
+            catch (ReflectionTypeLoadException) { return 1; } // не найдены зависимости плагина
 
             IPluginBase plugin = null;
             foreach (Type type in types)
@@ -394,6 +405,7 @@ namespace PlayerCore
                 if (type.GetInterface(pluginInterfaceName) != null)
                 {
                     ConstructorInfo constructor = type.GetConstructor(defConstructorTypes);
+                    if (constructor == null) continue; // нет открытого конструктора без параметров
                     object instance = constructor.Invoke(defConstructorParameters);
                     plugin = instance as IPluginBase;
                     if (plugin != null) break;

@@ -24,6 +24,7 @@ namespace PluginAPI
                     bImg.BeginInit();
                     bImg.StreamSource = new MemoryStream(data);
                     bImg.EndInit();
+                    bImg.Freeze(); // изображение доступно из любого потока
                     this.storageImage = bImg;
                 }
                 catch (NotSupportedException)
@@ -41,6 +42,7 @@ namespace PluginAPI
                     bImg.BeginInit();
                     bImg.StreamSource = new MemoryStream(data);
                     bImg.EndInit();
+                    bImg.Freeze(); // изображение доступно из любого потока
                     this.storageImage = bImg;
                 }
                 catch (NotSupportedException)
