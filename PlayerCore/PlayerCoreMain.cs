@@ -46,7 +46,7 @@ namespace PlayerCore
         public event CoreEventPlayEnd PlayEndEvent;
         public event CoreEventPlayError PlayErrorEvent;
 
-        private PlayerCoreEvents errorEvents;
+        private PlayerCoreEvents coreEvents;
         private List<IAudioPlugin> audioList;
 
         private static Type[] defConstructorTypes = { };
@@ -106,15 +106,15 @@ namespace PlayerCore
         }
         public int HighFq
         {
-            get { return getHihgFq(); }
-            set { setHihgFq(value); }
+            get { return getHighFq(); }
+            set { setHighFq(value); }
         }
         public AudioInfoStruct AudioInfo
         {
             get { return getAudioInfo(); }
         }
 
-        #region accset\get methods
+        #region get\set methods
 
         private int getVolume()
         {
@@ -209,11 +209,11 @@ namespace PlayerCore
             currentAudioPlugin.SetMiddleFq(middleFq);
         }
 
-        private int getHihgFq()
+        private int getHighFq()
         {
             return highFq;
         }
-        private void setHihgFq(int value)
+        private void setHighFq(int value)
         {
             if (value == highFq) return;
             if (value < 0 || value > 1000) return;
@@ -233,7 +233,7 @@ namespace PlayerCore
 
         public PlayerCore()
         {
-            errorEvents = new PlayerCoreEvents(this);
+            coreEvents = new PlayerCoreEvents(this);
             audioList = new List<IAudioPlugin>();
         }
 
@@ -417,9 +417,9 @@ namespace PlayerCore
             switch (plugin.PluginType)
             {
                 case PluginType.AudioPlugin:
-                    IAudioPlugin _plugin = (IAudioPlugin)plugin;
-                    errorCode = _plugin.InitPlugin(errorEvents);
-                    if (errorCode == 0) audioList.Add(_plugin);
+                    IAudioPlugin audioPlugin = (IAudioPlugin)plugin;
+                    errorCode = audioPlugin.InitPlugin(coreEvents);
+                    if (errorCode == 0) audioList.Add(audioPlugin);
                     break;
                 default: return 7;
             }
