@@ -301,7 +301,7 @@ namespace PlayerCore
             if (currentAudioPlugin == null) return false;
 
             uint errorCode = currentAudioPlugin.Pause();
-            if (errorCode != 0) return false;
+            if (errorCode != PluginErrors.E_OK) return false;
 
             return true;
         }
@@ -311,7 +311,7 @@ namespace PlayerCore
             if (currentAudioPlugin == null) return false;
 
             uint errorCode = currentAudioPlugin.Resume();
-            if (errorCode != 0) return false;
+            if (errorCode != PluginErrors.E_OK) return false;
             isPlaying = true;
 
             return true;
@@ -330,7 +330,7 @@ namespace PlayerCore
 
             currentAudioPlugin.Pause();
             uint errorCode = currentAudioPlugin.Close();
-            if (errorCode != 0) return false;
+            if (errorCode != PluginErrors.E_OK) return false;
 
             return true;
         }
@@ -369,10 +369,10 @@ namespace PlayerCore
             if (currentAudioPlugin.IsOpen()) currentAudioPlugin.Close(); // Если этот поток был открыт, закрыть его
 
             uint errorCode = currentAudioPlugin.Open(path);
-            if (errorCode != 0) return false;
+            if (errorCode != PluginErrors.E_OK) return false;
 
             errorCode = currentAudioPlugin.Play(repeat);
-            if (errorCode != 0) return false;
+            if (errorCode != PluginErrors.E_OK) return false;
 
             currentFile = path;
             currentAudioInfo = currentAudioPlugin.AudioInfo;
@@ -396,8 +396,8 @@ namespace PlayerCore
                 assembly = Assembly.LoadFile(path);
                 types = assembly.GetTypes();
             }
-            catch (BadImageFormatException) { return 1; } // не сборка .NET или повреждена
-            catch (ReflectionTypeLoadException) { return 1; } // не найдены зависимости плагина
+            catch (BadImageFormatException) { return PluginErrors.E_NOTFOUND; } // не сборка .NET или повреждена
+            catch (ReflectionTypeLoadException) { return PluginErrors.E_NOTFOUND; } // не найдены зависимости плагина
 
             IPluginBase plugin = null;
             foreach (Type type in types)
@@ -411,17 +411,17 @@ namespace PlayerCore
                     if (plugin != null) break;
                 }
             }
-            if (plugin == null) return 1;
+            if (plugin == null) return PluginErrors.E_NOTFOUND;
 
-            uint errorCode = 0;
+            uint errorCode = PluginErrors.E_OK;
             switch (plugin.PluginType)
             {
                 case PluginType.AudioPlugin:
                     IAudioPlugin audioPlugin = (IAudioPlugin)plugin;
                     errorCode = audioPlugin.InitPlugin(coreEvents);
-                    if (errorCode == 0) audioList.Add(audioPlugin);
+                    if (errorCode == PluginErrors.E_OK) audioList.Add(audioPlugin);
                     break;
-                default: return 7;
+                default: return PluginErrors.E_PLUGIN_UNCORRECTTYPE;
             }
 
             return errorCode;
@@ -437,7 +437,7 @@ namespace PlayerCore
                 string[] pluginPathList = Directory.GetFiles(pathList[j], "*.dll");
                 for (int i = 0; i < pluginPathList.Length; i++)
                 {
-                    if (LoadPlugin(pluginPathList[i]) == 0) countOK++;
+                    if (LoadPlugin(pluginPathList[i]) == PluginErrors.E_OK) countOK++;
                     else error.Add(pluginPathList[i]);
                 }
             }
