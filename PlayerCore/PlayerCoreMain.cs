@@ -253,7 +253,7 @@ namespace PlayerCore
         {
             List<string> formats = new List<string>();
             for (int i = 0; i < audioList.Count; i++)
-                formats.AddRange(audioList[i].FormatList.ToList());
+                formats.AddRange(audioList[i].FormatList);
             return formats.ToArray();
         }
 

@@ -61,7 +61,7 @@ namespace PluginAPI
         /// <returns>Возвращает MD5 хэш строкой с шестнадцатеричными числами</returns>
         private static string GetMD5(byte[] input)
         {
-            MD5 md5 = System.Security.Cryptography.MD5.Create();
+            MD5 md5 = MD5.Create();
             byte[] hash = md5.ComputeHash(input);
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             for (int i = 0; i < hash.Length; i++)
